@@ -867,7 +867,7 @@ public class Juego : MonoBehaviour
     // Mensajes
     // ------------------------------------------------------------------
 
-    public void Flotante(string texto, Vector3 posicion, Color color, bool grande)
+    public void Flotante(string texto, Vector3 posicion, Color color, bool grande = false)
     {
         flotantes.Add(new TextoFlotante { texto = texto, posicion = posicion, color = color, nacido = Time.time, grande = grande });
     }

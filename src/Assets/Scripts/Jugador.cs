@@ -34,7 +34,7 @@ public class Jugador : MonoBehaviour
     }
 
     /// <summary>Camina hasta el punto y recién ahí ejecuta la acción.</summary>
-    public void IrHacia(Vector3 punto, System.Action accion)
+    public void IrHacia(Vector3 punto, System.Action accion = null)
     {
         if (EstaCercaDe(punto))
         {

@@ -150,7 +150,7 @@ public class Imagen
     }
 
     /// <summary>Un texto ya dibujado (FuentePixel), empaquetado para pegarlo a una escala entera cualquiera.</summary>
-    public static Imagen Texto(string texto, int escala, bool dorado)
+    public static Imagen Texto(string texto, int escala, bool dorado = false)
     {
         string clave = "texto|" + texto + "|" + escala + "|" + dorado;
         if (cache.TryGetValue(clave, out Imagen hecha)) return hecha;

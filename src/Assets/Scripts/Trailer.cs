@@ -937,7 +937,7 @@ public class Trailer : MonoBehaviour
     // La plataforma: una elipse achatada con canto de oro y la tapa iluminada por el foco.
     void DibujarPlataforma(int cx, int cy, bool iluminada)
     {
-        var sombra = new Color(0.13f, 0.1f, 0.19f), luz = new Color(0.26f, 0.21f, 0.32f);
+        Color sombra = new Color(0.13f, 0.1f, 0.19f), luz = new Color(0.26f, 0.21f, 0.32f);
         for (int dx = -112; dx <= 112; dx++)
         {
             float e = dx / 112f;

@@ -15,7 +15,7 @@ public class AnimadorPersona : MonoBehaviour
     Vector3 anterior;
     float recorrido;
     float quieto;
-    Sprites.Mirada mirada = Sprites.Mirada.FrenteAbajo;
+    Sprites.Mirada mirada = Sprites.Mirada.Abajo;
     bool izquierda;
 
     /// <summary>Llamar al crear la persona con sus cuadros en ternas por mirada.</summary>
@@ -132,7 +132,7 @@ public class AnimadorPersona : MonoBehaviour
         }
         else
         {
-            mirada = hacia.y > 0f ? Sprites.Mirada.Espalda : Sprites.Mirada.FrenteAbajo;
+            mirada = hacia.y > 0f ? Sprites.Mirada.Arriba : Sprites.Mirada.Abajo;
         }
     }
 
