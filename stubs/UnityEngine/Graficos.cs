@@ -181,7 +181,13 @@ namespace UnityEngine
     {
         public static int width { get; internal set; } = 1280;
         public static int height { get; internal set; } = 720;
-        public static bool fullScreen { get; set; }
+
+        /// <summary>Queda guardada con las preferencias, como la guarda el reproductor de Unity.</summary>
+        public static bool fullScreen
+        {
+            get => PlayerPrefs.GetInt("pantalla_completa", 0) == 1;
+            set { PlayerPrefs.SetInt("pantalla_completa", value ? 1 : 0); PlayerPrefs.Save(); }
+        }
     }
 
     public static class ScreenCapture
