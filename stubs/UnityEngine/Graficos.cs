@@ -86,6 +86,9 @@ namespace UnityEngine
                     datos[i] = c.r; datos[i + 1] = c.g; datos[i + 2] = c.b; datos[i + 3] = c.a;
                 }
             using var salida = new MemoryStream();
+            // Un solo filtro y poca búsqueda: el trailer escribe un PNG por cuadro.
+            StbImageWrite.stbi_write_force_png_filter = 1;
+            StbImageWrite.stbi_write_png_compression_level = 1;
             new ImageWriter().WritePng(datos, width, height, ColorComponents.RedGreenBlueAlpha, salida);
             return salida.ToArray();
         }
