@@ -43,12 +43,18 @@ public abstract class Escena : IDisposable
 
     protected static bool HayAlgoCon(string parte) => Motor.Dibujados.Any(d => d.texto.Contains(parte));
 
-    /// <summary>Clic en el centro de lo que se dibujó con ese texto.</summary>
+    /// <summary>Clic en el centro de lo que se dibujó con ese texto, y un cuadro más para verlo.</summary>
     protected static void Clic(string texto)
     {
         Dibujado d = Buscar(texto);
         Assert.True(d != null, "No está en pantalla: " + texto);
+        Clic(d);
+    }
+
+    protected static void Clic(Dibujado d)
+    {
         Motor.Clic(d.rect.center.x, d.rect.center.y);
+        Motor.Cuadro();
     }
 
     /// <summary>Clic sobre un punto del mundo, a través de la cámara.</summary>
@@ -56,6 +62,7 @@ public abstract class Escena : IDisposable
     {
         Vector3 p = J.camara.WorldToScreenPoint(mundo);
         Motor.Clic(p.x, Screen.height - p.y);
+        Motor.Cuadro();
     }
 
     public void Dispose()
