@@ -59,13 +59,20 @@ public static class Reproductor
         }
     }
 
-    /// <summary>Cada Label, Button y Box del último cuadro, y cada objeto con colisionador, con su rectángulo.</summary>
+    /// <summary>
+    /// Cada Label, Button y Box del último cuadro, cada objeto con colisionador y cada objeto suelto
+    /// con un sprite (el dueño, los clientes, los autos), con su rectángulo;
+    /// y cada fuente de audio, que no suena: su clip, si está sonando y los efectos que disparó.
+    /// </summary>
     static void MostrarPantalla()
     {
         foreach (Dibujado d in Motor.Dibujados)
             Console.WriteLine(d.tipo + " \"" + d.texto + "\" " + Medidas(d.rect));
-        foreach (Collider2D c in UnityEngine.Object.FindObjectsByType<Collider2D>(FindObjectsSortMode.None))
-            Console.WriteLine("objeto \"" + c.name + "\" " + Medidas(Motor.RectEnPantalla(c)));
+        foreach ((string nombre, Rect rect) in Motor.Objetos())
+            Console.WriteLine("objeto \"" + nombre + "\" " + Medidas(rect));
+        foreach (AudioSource a in UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None))
+            Console.WriteLine("audio \"" + a.clip?.name + "\" sonando=" + a.Sonando + " pausada=" + a.Pausada + " bucle=" + a.loop +
+                              " disparos=" + string.Join(",", a.Disparos));
         Console.WriteLine("--");
     }
 

@@ -98,11 +98,14 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect textureRect { get; private set; }
+        internal Vector2 pivote;           // de 0 a 1 sobre el rectángulo
+        internal float pixelesPorUnidad;
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, textureRect = rect };
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot);
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
+            new Sprite { texture = texture, textureRect = rect, pivote = pivot, pixelesPorUnidad = pixelsPerUnit };
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) =>
-            Create(texture, rect, pivot);
+            Create(texture, rect, pivot, pixelsPerUnit);
     }
 
     /// <summary>Guarda lo que se le pone; nada se dibuja en el mundo.</summary>

@@ -163,11 +163,32 @@ namespace UnityEngine
             PlayerPrefs.Save();
         }
 
-        /// <summary>Dónde cae un colisionador en la pantalla, en píxeles desde arriba a la izquierda.</summary>
-        public static Rect RectEnPantalla(Collider2D colisionador)
+        /// <summary>
+        /// Dónde cae en la pantalla (en píxeles desde arriba a la izquierda) cada objeto con colisionador
+        /// y cada objeto suelto, sin padre, con un sprite.
+        /// </summary>
+        public static List<(string nombre, Rect rect)> Objetos()
+        {
+            var lista = new List<(string, Rect)>();
+            foreach (GameObject go in objetos.Where(Object.Vivo))
+            {
+                Collider2D colisionador = go.GetComponent<Collider2D>();
+                SpriteRenderer dibujo = go.GetComponent<SpriteRenderer>();
+                if (colisionador != null) lista.Add((go.name, APantalla(colisionador.Limites())));
+                else if (dibujo != null && dibujo.sprite != null && go.transform.padre == null)
+                {
+                    Sprite s = dibujo.sprite;
+                    Vector3 p = go.transform.position, e = go.transform.EscalaMundo;
+                    float ancho = s.textureRect.width / s.pixelesPorUnidad * Mathf.Abs(e.x), alto = s.textureRect.height / s.pixelesPorUnidad * Mathf.Abs(e.y);
+                    lista.Add((go.name, APantalla(new Rect(p.x - s.pivote.x * ancho, p.y - s.pivote.y * alto, ancho, alto))));
+                }
+            }
+            return lista;
+        }
+
+        static Rect APantalla(Rect mundo)
         {
             Camera camara = Camera.main;
-            Rect mundo = colisionador.Limites();
             if (camara == null) return mundo;
             Vector3 a = camara.WorldToScreenPoint(new Vector3(mundo.xMin, mundo.yMax, 0f));
             Vector3 b = camara.WorldToScreenPoint(new Vector3(mundo.xMax, mundo.yMin, 0f));

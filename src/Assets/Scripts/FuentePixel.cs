@@ -21,23 +21,18 @@ public static class FuentePixel
         public int sombraX, sombraY;  // corrimiento de la sombra, hacia la derecha y hacia abajo
 
         /// <summary>Los títulos dorados: el contorno y la sombra crecen con el tamaño.</summary>
-        public static Estilo Dorado(int tamano) => new Estilo
-        {
-            arriba = new Color(1f, 0.93f, 0.55f),
-            abajo = new Color(0.93f, 0.58f, 0.16f),
-            contorno = new Color(0.24f, 0.11f, 0.04f),
-            grosorContorno = Mathf.Max(1, tamano / 3),
-            sombra = new Color(0f, 0f, 0f, 0.55f),
-            sombraX = Mathf.Max(1, tamano / 2),
-            sombraY = Mathf.Max(1, tamano / 2),
-        };
+        public static Estilo Dorado(int tamano) =>
+            Titulo(tamano, new Color(1f, 0.93f, 0.55f), new Color(0.93f, 0.58f, 0.16f), new Color(0.24f, 0.11f, 0.04f));
 
         /// <summary>Los títulos blancos, con el mismo contorno y sombra que los dorados.</summary>
-        public static Estilo Blanco(int tamano) => new Estilo
+        public static Estilo Blanco(int tamano) =>
+            Titulo(tamano, Color.white, new Color(0.8f, 0.83f, 0.9f), new Color(0.1f, 0.08f, 0.16f));
+
+        static Estilo Titulo(int tamano, Color arriba, Color abajo, Color contorno) => new Estilo
         {
-            arriba = Color.white,
-            abajo = new Color(0.8f, 0.83f, 0.9f),
-            contorno = new Color(0.1f, 0.08f, 0.16f),
+            arriba = arriba,
+            abajo = abajo,
+            contorno = contorno,
             grosorContorno = Mathf.Max(1, tamano / 3),
             sombra = new Color(0f, 0f, 0f, 0.55f),
             sombraX = Mathf.Max(1, tamano / 2),
