@@ -67,7 +67,7 @@ public static class Reproductor
     static void MostrarPantalla()
     {
         foreach (Dibujado d in Motor.Dibujados)
-            Console.WriteLine(d.tipo + " \"" + d.texto + "\" " + Medidas(d.rect));
+            Console.WriteLine(d.tipo + " \"" + d.texto.Replace("\n", "\\n") + "\" " + Medidas(d.rect));
         foreach ((string nombre, Rect rect) in Motor.Objetos())
             Console.WriteLine("objeto \"" + nombre + "\" " + Medidas(rect));
         foreach (AudioSource a in UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None))
