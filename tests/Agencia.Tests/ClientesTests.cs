@@ -14,13 +14,7 @@ public class ClientesTests : Escena
     Auto Primero => J.autosEnLugar[0];
 
     /// <summary>Un cliente que entra por la puerta por el primer auto y ya espera.</summary>
-    Cliente Esperando()
-    {
-        Cliente c = J.TraerClientePara(Primero, J.salon.Puerta);
-        for (int i = 0; i < 600 && !c.EstaEsperando; i++) Motor.Cuadro();
-        Assert.True(c.EstaEsperando);
-        return c;
-    }
+    Cliente Esperando() => Esperando(Primero, J.salon.Puerta);
 
     [Fact]
     public void EntranPorLaPuertaEsperanYSeVanSiNadieLosAtiende()

@@ -120,8 +120,7 @@ public class ComprasTests : Escena
     public void ElVendedorTomaAlQueEspera5SegundosYVendeConSuParte()
     {
         J.FijarNivelMejora("vendedor", 1);
-        Cliente c = J.TraerClientePara(J.autosEnLugar[0], J.salon.Puerta);
-        for (int i = 0; i < 900 && !c.EstaEsperando; i++) Motor.Cuadro();
+        Cliente c = Esperando(J.autosEnLugar[0], J.salon.Puerta);
         Motor.Esperar(4.8f);
         Assert.False(c.enManosDelVendedor);
         Motor.Esperar(0.4f);

@@ -43,6 +43,15 @@ public abstract class Escena : IDisposable
 
     protected static bool HayAlgoCon(string parte) => Motor.Dibujados.Any(d => d.texto.Contains(parte));
 
+    /// <summary>Un cliente por ese auto, que entra desde donde se pida, ya esperando.</summary>
+    protected static Cliente Esperando(Auto auto, Vector3 desde)
+    {
+        Cliente c = J.TraerClientePara(auto, desde);
+        for (int i = 0; i < 900 && !c.EstaEsperando; i++) Motor.Cuadro();
+        Assert.True(c.EstaEsperando);
+        return c;
+    }
+
     /// <summary>Clic en el centro de lo que se dibujó con ese texto, y un cuadro más para verlo.</summary>
     protected static void Clic(string texto)
     {

@@ -11,8 +11,7 @@ public class PartidaTests : Escena
     Cliente Comprador(int oferta)
     {
         Auto auto = J.autosEnLugar[0];
-        Cliente c = J.TraerClientePara(auto, auto.transform.position + new Vector3(0f, -1.45f, 0f));
-        for (int i = 0; i < 60 && !c.EstaEsperando; i++) Motor.Cuadro();
+        Cliente c = Esperando(auto, auto.transform.position + new Vector3(0f, -1.45f, 0f));
         J.jugador.transform.position = c.transform.position + Vector3.up;
         c.presupuestoMaximo = oferta * 2;
         c.oferta = oferta;

@@ -52,8 +52,7 @@ public class SonidoTests : Escena
         Clic("X");
         NuevaPartida();
         Auto auto = J.autosEnLugar[0];
-        Cliente c = J.TraerClientePara(auto, auto.transform.position + new Vector3(0f, -1.45f, 0f));
-        for (int i = 0; i < 60 && !c.EstaEsperando; i++) Motor.Cuadro();
+        Cliente c = Esperando(auto, auto.transform.position + new Vector3(0f, -1.45f, 0f));
         J.jugador.transform.position = c.transform.position + Vector3.up;
         Clic(c.transform.position);
         Motor.Tecla(KeyCode.Space);
