@@ -121,7 +121,7 @@ namespace UnityEngine
         public static GUISkin skin { get; } = new GUISkin();
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static Color color { get; set; } = Color.white;
-        public static int depth { get; set; }
+        public static int depth { get; set; }   // se guarda; los OnGUI corren en el orden en que se crearon
 
         static Marco Actual => marcos.Count > 0 ? marcos.Peek() : new Marco { recorte = new Rect(0, 0, Screen.width, Screen.height) };
 

@@ -35,7 +35,6 @@ namespace UnityEngine
         static readonly List<Corrutina> corrutinas = new List<Corrutina>();
         static readonly List<Object> porDestruir = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> metodos = new Dictionary<(Type, string), MethodInfo>();
-        static readonly Dictionary<Behaviour, int> profundidades = new Dictionary<Behaviour, int>();
 
         internal static bool pedidoSalir;
         internal static int cuadro;
@@ -69,7 +68,6 @@ namespace UnityEngine
             comportamientos.Clear();
             corrutinas.Clear();
             porDestruir.Clear();
-            profundidades.Clear();
             Excepciones.Clear();
             dibujados.Clear();
             teclasAhora.Clear();
@@ -101,11 +99,10 @@ namespace UnityEngine
             CorrerCorrutinas();
             foreach (Behaviour b in Activos()) Llamar(b, "LateUpdate");
             GUI.EmpezarCuadro();
-            foreach (Behaviour b in Activos().OrderByDescending(b => profundidades.TryGetValue(b, out int d) ? d : 0))
+            foreach (Behaviour b in Activos())
             {
                 GUI.AntesDeLlamar();
                 Llamar(b, "OnGUI");
-                profundidades[b] = GUI.depth;
             }
             Pantalla.CapturarPendiente();
             DestruirPendientes();

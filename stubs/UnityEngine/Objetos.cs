@@ -34,7 +34,7 @@ namespace UnityEngine
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => Vivo(o);
-        public override bool Equals(object otro) => otro is Object o ? this == o : otro is null && !Vivo(this);
+        public override bool Equals(object otro) => ReferenceEquals(this, otro) || otro is null && !Vivo(this);
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
     }
 
