@@ -138,6 +138,8 @@ public class Interfaz : MonoBehaviour
             return;
         }
 
+        // lo que queda debajo de una capa (pausa, quiebra, confirmación, finales) no responde a los clics
+        GUI.enabled = !(J.demoTerminada || J.festejoLeyenda || J.enQuiebra || confirmandoReintento || pausa);
         DibujarEtiquetasDelMundo();
         DibujarFlotantes();
         DibujarBarraSuperior();
@@ -148,6 +150,7 @@ public class Interfaz : MonoBehaviour
         if (panel == Panel.Subasta) DibujarSubasta();
         if (panel == Panel.Mejoras) DibujarMejoras();
         if (!J.modoGuion) DibujarBotonReintentar();
+        GUI.enabled = true;
 
         if (J.demoTerminada) DibujarFinDemo();
         if (J.festejoLeyenda) DibujarFinalLeyenda();
@@ -869,6 +872,7 @@ public class Interfaz : MonoBehaviour
         float ancho = 380f, alto = 56f, paso = alto + 10f;
 
         string resumen = ResumenGuardado();
+        GUI.enabled = subMenu != SubMenu.ConfirmarNueva && subMenu != SubMenu.ConfirmarBorrar;   // debajo de la confirmación
 
         if (resumen != null)
         {
@@ -897,6 +901,7 @@ public class Interfaz : MonoBehaviour
         DibujarCartelAbierto(tiempo);
         DibujarPieDeMenu();
         DibujarCintaConsejos(tiempo);
+        GUI.enabled = true;
 
         switch (subMenu)
         {

@@ -122,6 +122,7 @@ namespace UnityEngine
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static Color color { get; set; } = Color.white;
         public static int depth { get; set; }   // se guarda; los OnGUI corren en el orden en que se crearon
+        public static bool enabled { get; set; } = true;   // apagado, los botones no responden
 
         static Marco Actual => marcos.Count > 0 ? marcos.Peek() : new Marco { recorte = new Rect(0, 0, Screen.width, Screen.height) };
 
@@ -136,6 +137,7 @@ namespace UnityEngine
             marcos.Clear();
             matrix = Matrix4x4.identity;
             color = Color.white;
+            enabled = true;
         }
 
         internal static string SinEtiquetas(string texto) => Regex.Replace(texto ?? "", "<[^>]+>", "");
@@ -165,11 +167,11 @@ namespace UnityEngine
 
         public static bool Button(Rect position, string text, GUIStyle style) => Button(position, new GUIContent(text), style);
 
-        /// <summary>Verdadero en el cuadro de un clic izquierdo dentro del botón (y de los grupos abiertos).</summary>
+        /// <summary>Verdadero en el cuadro de un clic izquierdo dentro del botón (y de los grupos abiertos), si GUI.enabled.</summary>
         public static bool Button(Rect position, GUIContent content, GUIStyle style)
         {
             Anotar("button", content.text, position);
-            return Motor.clicAhora && RatonEn(APantalla(position));
+            return enabled && Motor.clicAhora && RatonEn(APantalla(position));
         }
 
         public static void DrawTexture(Rect position, Texture2D image) => DrawTexture(position, image, ScaleMode.StretchToFill);

@@ -87,6 +87,8 @@ public class GuardadoTests : Escena
         Abrir();
         Clic("NUEVA PARTIDA");
         Assert.True(Hay("¿Empezar una agencia nueva?") && J.enMenu);
+        Clic("CONTINUAR");   // debajo de la pregunta no responde
+        Assert.True(J.enMenu);
         Clic("NO (Esc)");
         Assert.False(Hay("¿Empezar una agencia nueva?"));
         Clic("NUEVA PARTIDA");

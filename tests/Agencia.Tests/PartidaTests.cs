@@ -87,6 +87,9 @@ public class PartidaTests : Escena
         Motor.Esperar(2f);
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal(semana, J.tiempoSemana);
+        Clic("SUBASTA (B)");   // lo de abajo de la pausa no responde
+        Clic("REINTENTAR (R)");
+        Assert.False(Hay("RENOVAR YA ($50)") || Hay("¿Reintentar?"));
         Clic("SEGUIR JUGANDO");
         Assert.Equal(1f, Time.timeScale);
 
