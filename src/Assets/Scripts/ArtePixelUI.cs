@@ -168,12 +168,12 @@ public static class ArtePixelUI
                 hoja.Punto(9, 9, Oro);
                 break;
             case "reputacion":
-                Vector2 centroStellar = new Vector2(5.5f, 6.2f);
+                Vector2 centroEstrella = new Vector2(5.5f, 6.2f);
                 for (int y = 0; y < 12; y++)
                 {
                     for (int x = 0; x < 12; x++)
                     {
-                        if (DentroDeEstrella(new Vector2(x + 0.5f, y + 0.5f) - centroStellar - new Vector2(0.5f, 0.5f), 6f, 2.5f))
+                        if (DentroDeEstrella(new Vector2(x + 0.5f, y + 0.5f) - centroEstrella - new Vector2(0.5f, 0.5f), 6f, 2.5f))
                         {
                             hoja.Punto(x, y, y < 5 ? OroLuz : y > 7 ? OroSombra : Oro);
                         }
@@ -204,11 +204,11 @@ public static class ArtePixelUI
                 hoja.Punto(2, 3, OroLuz);
                 break;
             default:
-                Color sovieto = new Color(0.86f, 0.2f, 0.2f);
-                hoja.Rect(1, 5, 10, 4, sovieto);
-                hoja.Rect(3, 3, 5, 2, sovieto);
+                Color rojo = new Color(0.86f, 0.2f, 0.2f);
+                hoja.Rect(1, 5, 10, 4, rojo);
+                hoja.Rect(3, 3, 5, 2, rojo);
                 hoja.Rect(4, 3, 3, 2, new Color(0.6f, 0.8f, 0.92f));
-                hoja.Rect(1, 5, 10, 1, Claro(sovieto, 0.3f));
+                hoja.Rect(1, 5, 10, 1, Claro(rojo, 0.3f));
                 hoja.Punto(10, 6, new Color(1f, 0.95f, 0.6f));
                 hoja.Circulo(3.5f, 9f, 1.6f, new Color(0.12f, 0.12f, 0.15f));
                 hoja.Circulo(8.5f, 9f, 1.6f, new Color(0.12f, 0.12f, 0.15f));

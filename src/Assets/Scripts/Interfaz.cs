@@ -646,9 +646,9 @@ public class Interfaz : MonoBehaviour
         GUI.Label(new Rect(12, y + 44, 400, 20), Pintar(Efecto(mejora.id, nivel), Juego.ColorPlata), textoChico);
 
         string leyenda = max ? "AL MÁXIMO" : Catalogo.Plata(costo);
-        bool se = !max && J.plata >= costo;
+        bool puede = !max && J.plata >= costo;
         botones["mejora_" + mejora.id] = new Rect(z.xMax - 160 + origenScrollMejoras.x, y + 14 + origenScrollMejoras.y, 148, 36);
-        if (GUI.Button(new Rect(z.xMax - 160, y + 14, 148, 36), leyenda, se ? botonVerde : botonApagado))
+        if (GUI.Button(new Rect(z.xMax - 160, y + 14, 148, 36), leyenda, puede ? botonVerde : botonApagado))
         {
             string mensaje = J.ComprarMejora(mejora);
             if (mensaje != null) Error(mensaje);
@@ -824,16 +824,16 @@ public class Interfaz : MonoBehaviour
         // raya lateral, más gruesa cuando está el mouse encima
         GUI.DrawTexture(new Rect(zona.x, zona.y, hayMouse ? 6 : 3, zona.height), Sprites.Liso(hayMouse ? Juego.ColorOro : new Color(0.35f, 0.37f, 0.42f)));
 
-        GUIStyle statusTitle = new GUIStyle(texto) { fontSize = 21, fontStyle = FontStyle.Bold, wordWrap = false };
-        statusTitle.normal.textColor = hayMouse ? Juego.ColorOro : Color.white;
+        GUIStyle estiloTitulo = new GUIStyle(texto) { fontSize = 21, fontStyle = FontStyle.Bold, wordWrap = false };
+        estiloTitulo.normal.textColor = hayMouse ? Juego.ColorOro : Color.white;
         // sin subtítulo el título tiene que quedar centrado, no arriba al ras
         float tituloY = string.IsNullOrEmpty(subtitulo) ? zona.y + zona.height / 2f - 13f : zona.y + 6;
-        GUI.Label(new Rect(zona.x + 22 + (hayMouse ? 4 : 0), tituloY, zona.width - 30, 28), titulo, statusTitle);
+        GUI.Label(new Rect(zona.x + 22 + (hayMouse ? 4 : 0), tituloY, zona.width - 30, 28), titulo, estiloTitulo);
         if (!string.IsNullOrEmpty(subtitulo))
         {
-            GUIStyle statusSubtitle = new GUIStyle(textoChico) { wordWrap = false };
-            statusSubtitle.normal.textColor = new Color(0.72f, 0.74f, 0.78f);
-            GUI.Label(new Rect(zona.x + 22 + (hayMouse ? 4 : 0), zona.y + 32, zona.width - 30, 20), subtitulo, statusSubtitle);
+            GUIStyle estiloSubtitulo = new GUIStyle(textoChico) { wordWrap = false };
+            estiloSubtitulo.normal.textColor = new Color(0.72f, 0.74f, 0.78f);
+            GUI.Label(new Rect(zona.x + 22 + (hayMouse ? 4 : 0), zona.y + 32, zona.width - 30, 20), subtitulo, estiloSubtitulo);
         }
 
         return GUI.Button(zona, UnityEngine.GUIContent.none, GUIStyle.none);
@@ -859,12 +859,12 @@ public class Interfaz : MonoBehaviour
         float escalaLogo = Mathf.Min(5.2f, 5.090909f);
         Texture2D logo = Logo.Generar(Mathf.Max(2, Mathf.RoundToInt(escalaLogo * escala)));
         // el logo respira unos pixeles hacia arriba y abajo en el tiempo, y el lema lo sigue
-        float escaloLogo = Mathf.Sin(tiempo * 1.3f) * 3f;
-        Rect logoZona = DibujarNitido(logo, 52f, 30f + escaloLogo);
+        float vaivenLogo = Mathf.Sin(tiempo * 1.3f) * 3f;
+        Rect logoZona = DibujarNitido(logo, 52f, 30f + vaivenLogo);
         // un margen fijo debajo del logo
         GUIStyle lema = new GUIStyle(texto) { fontSize = 17, fontStyle = FontStyle.Italic, wordWrap = false };
         lema.normal.textColor = new Color(0.86f, 0.86f, 0.82f);
-        float lemaY = logoZona.yMax + 4f - escaloLogo;
+        float lemaY = logoZona.yMax + 4f - vaivenLogo;
         GUI.Label(new Rect(60, lemaY, 620, 26), "Pulí. Regateá. Comprá barato. Hacé crecer tu imperio.", lema);
 
         // botones

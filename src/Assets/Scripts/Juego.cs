@@ -436,7 +436,7 @@ public class Juego : MonoBehaviour
         int ganancia = precio - auto.datos.precioCompra;
 
         bool eraImpecable = auto.EstaImpecable;
-        bool tenizaFalla = auto.datos.tieneFalla;
+        bool teniaFalla = auto.datos.tieneFalla;
         string descripcion = auto.datos.Descripcion;
         int nivelAntes = NivelAgencia;
 
@@ -458,7 +458,7 @@ public class Juego : MonoBehaviour
         if (clienteActivo == cliente) clienteActivo = null;
         if (clienteDelVendedor == cliente) clienteDelVendedor = null;
 
-        if (tenizaFalla)
+        if (teniaFalla)
             StartCoroutine(VuelveElCliente(cliente.nombre, descripcion, precio));
 
         if (NivelAgencia > nivelAntes)
@@ -662,8 +662,8 @@ public class Juego : MonoBehaviour
     /// <summary>El lavador prepara solo, de a un auto: va por el más descuidado y despacio.</summary>
     private void TrabajarLavador()
     {
-        int idLv = Nivel("lavador");
-        if (idLv <= 0) return;
+        int nivelLavador = Nivel("lavador");
+        if (nivelLavador <= 0) return;
 
         Auto masSucio = null;
         for (int i = 0; i < Lugares; i++)
@@ -675,14 +675,14 @@ public class Juego : MonoBehaviour
         }
 
         if (masSucio != null)
-            masSucio.datos.preparacion = Mathf.Min(1f, masSucio.datos.preparacion + Mejoras.LavadorPorSegundo(idLv) * Time.deltaTime);
+            masSucio.datos.preparacion = Mathf.Min(1f, masSucio.datos.preparacion + Mejoras.LavadorPorSegundo(nivelLavador) * Time.deltaTime);
     }
 
     /// <summary>El vendedor atiende solo y cierra el trato sobre su presupuesto máximo.</summary>
     private void TrabajarVendedor()
     {
-        int idVd = Nivel("vendedor");
-        if (idVd <= 0) return;
+        int nivelVendedor = Nivel("vendedor");
+        if (nivelVendedor <= 0) return;
 
         if (clienteDelVendedor != null)
         {
@@ -696,7 +696,7 @@ public class Juego : MonoBehaviour
             if (tiempoVendedor <= 0f)
             {
                 Cliente cliente = clienteDelVendedor;
-                cliente.oferta = Mathf.RoundToInt(cliente.presupuestoMaximo * Mejoras.VendedorCierraAl(idVd));
+                cliente.oferta = Mathf.RoundToInt(cliente.presupuestoMaximo * Mejoras.VendedorCierraAl(nivelVendedor));
                 Vender(cliente, true);
             }
             return;
@@ -709,7 +709,7 @@ public class Juego : MonoBehaviour
             if (c.esperaInicial - c.esperaRestante < 5f) continue;
             clienteDelVendedor = c;
             c.enManosDelVendedor = true;
-            tiempoVendedor = Mejoras.VendedorTarda(idVd);
+            tiempoVendedor = Mejoras.VendedorTarda(nivelVendedor);
             return;
         }
     }

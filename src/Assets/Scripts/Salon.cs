@@ -37,10 +37,10 @@ public class Salon : MonoBehaviour
         Crear("Vereda", new Vector3(0f, -0.3f, 0f), Sprites.Vereda(1152, 704), -10);
 
         // Los lugares de exhibición, pasados a píxeles del piso.
-        Vector2[] venteados = new Vector2[lugares.Count];
+        Vector2[] focos = new Vector2[lugares.Count];
         for (int i = 0; i < lugares.Count; i++)
-            venteados[i] = new Vector2((lugares[i].x + Ancho / 2f) * 32f, (lugares[i].y + Alto / 2f) * 32f);
-        Crear("Piso", Vector3.zero, Sprites.Piso((int)Ancho, (int)Alto, 2, venteados), 0);
+            focos[i] = new Vector2((lugares[i].x + Ancho / 2f) * 32f, (lugares[i].y + Alto / 2f) * 32f);
+        Crear("Piso", Vector3.zero, Sprites.Piso((int)Ancho, (int)Alto, 2, focos), 0);
 
         Crear("Vidriera", new Vector3(0f, Alto / 2f - AltoVidriera / 2f, 0f),
             Sprites.Vidriera(768, 48), 2);

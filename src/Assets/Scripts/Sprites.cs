@@ -586,23 +586,23 @@ public static class Sprites
         float atras = MedioAncho(f, f.largo - 3);
         int faroArr = Mathf.RoundToInt(cy + atras - 3.5f);
         int faroAba = Mathf.RoundToInt(cy - atras + 1.5f);
-        foreach (int ftop in new[] { faroArr, faroAba })
+        foreach (int yLuz in new[] { faroArr, faroAba })
         {
-            l.Rect(izq + f.largo - 3, ftop, 3, 3, luz2);     // vidrio del farol
-            l.Rect(izq + f.largo - 2, ftop, 2, 3, luz);
-            l.Punto(izq + f.largo - 1, ftop + 2, Color.white);
+            l.Rect(izq + f.largo - 3, yLuz, 3, 3, luz2);     // vidrio del farol
+            l.Rect(izq + f.largo - 2, yLuz, 2, 3, luz);
+            l.Punto(izq + f.largo - 1, yLuz + 2, Color.white);
         }
         // rejilla de ventilación entre los dos
         for (int v = faroAba + 4; v < faroArr - 1; v++)
             l.Punto(izq + f.largo - 1, v, (v & 1) == 0 ? negro : Mezcla(negro, Color.white, 0.25f));
         // las luces rojas de la cola, un par
-        float ftrompaContorno = MedioAncho(f, 2);
-        int dirArr = Mathf.RoundToInt(cy + ftrompaContorno - 4f), dirAba = Mathf.RoundToInt(cy - ftrompaContorno + 1f);
-        foreach (int ftop in new[] { dirArr, dirAba })
+        float mitadCola = MedioAncho(f, 2);
+        int dirArr = Mathf.RoundToInt(cy + mitadCola - 4f), dirAba = Mathf.RoundToInt(cy - mitadCola + 1f);
+        foreach (int yLuz in new[] { dirArr, dirAba })
         {
-            l.Rect(izq, ftop, 2, 4, rojo);
-            l.Punto(izq, ftop, rojoSombra);
-            l.Punto(izq + 1, ftop + 3, Mezcla(rojo, Color.white, 0.4f));
+            l.Rect(izq, yLuz, 2, 4, rojo);
+            l.Punto(izq, yLuz, rojoSombra);
+            l.Punto(izq + 1, yLuz + 3, Mezcla(rojo, Color.white, 0.4f));
         }
         // dos píxeles oscuros detrás de la luneta, sólo en sedán y SUV
         if (carroceria == Carroceria.Sedan || carroceria == Carroceria.Suv)
@@ -739,12 +739,12 @@ public static class Sprites
         }
 
         // ─── Torso: un cuerpo de verdad, no el "3×9 pelado" de antes ───
-        var torsoTop = pelvis + delta;
+        var torsoDesde = pelvis + delta;
         var hombroY = 18 + delta;
         bool costado = mirada == Mirada.Costado;
         int hombroIzq = costado ? 7 : 5, hombroDer = costado ? 14 : 16; // de costado el torso es más angosto
         // el cuerpo: un rectángulo con filo claro de un lado y sombra del otro
-        for (int y = torsoTop; y < hombroY; y++)
+        for (int y = torsoDesde; y < hombroY; y++)
             for (int x = hombroIzq; x <= hombroDer; x++)
             {
                 // las dos esquinas de arriba quedan sin pintar: así el hombro
@@ -760,7 +760,7 @@ public static class Sprites
             }
 
         // el cinturón: una fila del tono del pantalón en la base del torso
-        l.Rect(hombroIzq, torsoTop, hombroDer - hombroIzq + 1, 1, pantalonR[0]);
+        l.Rect(hombroIzq, torsoDesde, hombroDer - hombroIzq + 1, 1, pantalonR[0]);
         if (mirada == Mirada.Abajo)
         {
             if (a.traje)
@@ -768,14 +768,14 @@ public static class Sprites
                 // solapa blanca + corbata roja de verdad (de punta)
                 var blanco = new Color(0.95f, 0.95f, 0.97f);
                 var rojoC = new Color(0.84f, 0.15f, 0.18f);
-                for (int y = torsoTop + 3; y < hombroY; y++)
+                for (int y = torsoDesde + 3; y < hombroY; y++)
                 {
-                    int h = (y - (torsoTop + 3)) / 2;
+                    int h = (y - (torsoDesde + 3)) / 2;
                     l.Rect(10 - h, y, 2 + h * 2, 1, blanco);
                 }
-                l.Rect(10, torsoTop + 2, 2, hombroY - torsoTop - 3, rojoC);
+                l.Rect(10, torsoDesde + 2, 2, hombroY - torsoDesde - 3, rojoC);
                 l.Punto(10, hombroY - 2, Mezcla(rojoC, Color.white, 0.4f));
-                l.Punto(8, torsoTop + 3, ropaR[0]); // sombra del cuello de la camisa
+                l.Punto(8, torsoDesde + 3, ropaR[0]); // sombra del cuello de la camisa
             }
             else
             {
@@ -787,8 +787,8 @@ public static class Sprites
         }
         else if (mirada == Mirada.Costado && a.traje)
         {
-            l.Rect(13, torsoTop + 3, 2, hombroY - torsoTop - 4, new Color(0.95f, 0.95f, 0.97f));
-            l.Rect(14, torsoTop + 3, 1, hombroY - torsoTop - 5, new Color(0.84f, 0.15f, 0.18f));
+            l.Rect(13, torsoDesde + 3, 2, hombroY - torsoDesde - 4, new Color(0.95f, 0.95f, 0.97f));
+            l.Rect(14, torsoDesde + 3, 1, hombroY - torsoDesde - 5, new Color(0.84f, 0.15f, 0.18f));
         }
 
         // ─── Brazos: columnas de manga que cuelgan a cada lado ───
@@ -799,8 +799,8 @@ public static class Sprites
         {
             int brazoAtrasIzq = paso < 0 ? 1 : paso > 0 ? -1 : 0;
             int brazoAtrasDer = -brazoAtrasIzq;
-            Brazo(l, hombroIzq - 2, torsoTop + 1 + delta + brazoAtrasIzq, hombroY - 1, ropaR[3], ropaR[2], pielR[2]);
-            Brazo(l, hombroDer + 1, torsoTop + 1 + delta + brazoAtrasDer, hombroY - 1, ropaR[1], ropaR[0], pielR[1]);
+            Brazo(l, hombroIzq - 2, torsoDesde + 1 + delta + brazoAtrasIzq, hombroY - 1, ropaR[3], ropaR[2], pielR[2]);
+            Brazo(l, hombroDer + 1, torsoDesde + 1 + delta + brazoAtrasDer, hombroY - 1, ropaR[1], ropaR[0], pielR[1]);
         }
         else
         {
@@ -809,14 +809,14 @@ public static class Sprites
             // hombro, y sumado a una pierna abierta daba el efecto culebra.
             // Esto es un oblicuo chico y siempre adentro del cuerpo.
             int bx = paso * 2;
-            for (int y = torsoTop + 2; y < hombroY - 1; y++)
+            for (int y = torsoDesde + 2; y < hombroY - 1; y++)
             {
-                float f = (hombroY - 1 - y) / (float)(hombroY - 3 - torsoTop);
+                float f = (hombroY - 1 - y) / (float)(hombroY - 3 - torsoDesde);
                 int x = Mathf.RoundToInt(10f + bx * f);
                 l.Rect(x, y, 2, 1, y == hombroY - 2 ? ropaR[3] : ropaR[1]);
             }
             int manoX = 10 + bx;
-            l.Rect(manoX, torsoTop + 1, 2, 2, pielR[2]);
+            l.Rect(manoX, torsoDesde + 1, 2, 2, pielR[2]);
         }
 
         // ─── Cabeza ───
@@ -896,10 +896,10 @@ public static class Sprites
 
     static void DibujarPelo(Lienzo l, Aspecto a, Mirada mirada, float hx, float hy, float r, Color[] pelo)
     {
-        var est = a.peinado;
-        bool gorra = est == Peinado.Gorra;
-        var goR = gorra ? Rampa(a.gorra) : pelo;
-        float crece = est == Peinado.Rulos ? 1.6f : est == Peinado.Pelado ? 0 : 0.8f;
+        var peinado = a.peinado;
+        bool gorra = peinado == Peinado.Gorra;
+        var gorraR = gorra ? Rampa(a.gorra) : pelo;
+        float crece = peinado == Peinado.Rulos ? 1.6f : peinado == Peinado.Pelado ? 0 : 0.8f;
 
         for (int y = 0; y < l.alto; y++)
             for (int x = 0; x < l.ancho; x++)
@@ -908,7 +908,7 @@ public static class Sprites
                 float d = Mathf.Sqrt(dx * dx + dy * dy);
                 bool cubre = false, enGorra = false;
                 float alcance = r + crece;
-                if (est == Peinado.Rulos)
+                if (peinado == Peinado.Rulos)
                     alcance += Mathf.Sin(Mathf.Atan2(dy, dx) * 7f) * 0.7f; // rizo desparejo
 
                 bool adentroDeCabeza = d <= alcance;
@@ -916,18 +916,18 @@ public static class Sprites
                 {
                     case Mirada.Abajo:
                         // el parietal + el sobrepelo del frente
-                        if (est == Peinado.Pelado) cubre = d <= r && Mathf.Abs(dx) > r - 2.2f && dy > -2f && dy < 1.5f;
+                        if (peinado == Peinado.Pelado) cubre = d <= r && Mathf.Abs(dx) > r - 2.2f && dy > -2f && dy < 1.5f;
                         else cubre = adentroDeCabeza && (dy > 0.6f || (Mathf.Abs(dx) > r - 1.6f && dy > -2.5f));
                         if (gorra && d <= r + 0.8f && dy > 0.6f) { cubre = true; enGorra = true; }
                         break;
                     case Mirada.Arriba:
                         // casi toda cabeza, salvo el nacimiento del cuello
-                        if (est == Peinado.Pelado) cubre = d <= r && dy > -3f && dy < 0.5f;
+                        if (peinado == Peinado.Pelado) cubre = d <= r && dy > -3f && dy < 0.5f;
                         else cubre = adentroDeCabeza && dy > -r * 0.62f;
                         if (gorra && d <= r + 0.8f && dy > -0.5f) { cubre = true; enGorra = true; }
                         break;
                     default: // costado
-                        if (est == Peinado.Pelado) cubre = d <= r && dx < -1.5f && dy > -2.5f && dy < 1.5f;
+                        if (peinado == Peinado.Pelado) cubre = d <= r && dx < -1.5f && dy > -2.5f && dy < 1.5f;
                         else cubre = adentroDeCabeza && (dx < 1f && dy > -3f || dy > 1.2f);
                         if (gorra && d <= r + 0.8f && dy > 0.6f) { cubre = true; enGorra = true; }
                         break;
@@ -936,7 +936,7 @@ public static class Sprites
                 // Los peinados largos bajan por detrás y la nuca se tapa:
                 // antes la cabeza de perfil quedaba partida en dos por ese
                 // sobrepelo corto.
-                if (est == Peinado.Largo)
+                if (peinado == Peinado.Largo)
                 {
                     if (mirada == Mirada.Abajo && Mathf.Abs(dx) > r - 2.5f && Mathf.Abs(dx) < r + 1.2f && dy < 0 && dy > -9f) cubre = true;
                     if (mirada == Mirada.Arriba && Mathf.Abs(dx) < r + 0.8f && dy < 0 && dy > -9f) cubre = true;
@@ -944,7 +944,7 @@ public static class Sprites
                 }
 
                 if (!cubre) continue;
-                var paleta = enGorra ? goR : pelo;
+                var paleta = enGorra ? gorraR : pelo;
                 int banda = 2;
                 // el mechón de atrás se aplana contra la cabeza: saca el efecto
                 // de casco duro y le da volumen propio
@@ -955,9 +955,9 @@ public static class Sprites
                 l.Punto(x, y, paleta[banda]);
             }
 
-        if (est == Peinado.Rodete) { float px = mirada == Mirada.Costado ? hx - 3 : hx; l.Circulo(px, hy + r + 0.8f, 2.4f, pelo[2]); l.Circulo(px - 0.6f, hy + r + 1.4f, 1f, pelo[3]); }
+        if (peinado == Peinado.Rodete) { float px = mirada == Mirada.Costado ? hx - 3 : hx; l.Circulo(px, hy + r + 0.8f, 2.4f, pelo[2]); l.Circulo(px - 0.6f, hy + r + 1.4f, 1f, pelo[3]); }
         // marca la nuca peladita para que no quede un globo
-        if (est == Peinado.Pelado && mirada != Mirada.Arriba)
+        if (peinado == Peinado.Pelado && mirada != Mirada.Arriba)
         {
             var pielR = Rampa(a.piel);
             l.Punto(Mathf.RoundToInt(hx - 2), Mathf.RoundToInt(hy + r - 2), pielR[4]);
@@ -969,12 +969,12 @@ public static class Sprites
             int visY = Mathf.RoundToInt(hy + 0.6f);
             if (mirada == Mirada.Abajo)
             {
-                l.Rect(Mathf.RoundToInt(hx - r), visY, Mathf.RoundToInt(r * 2) + 1, 2, goR[1]);
-                l.Rect(Mathf.RoundToInt(hx - r) + 1, visY + 1, Mathf.RoundToInt(r * 2) - 1, 1, goR[0]);
+                l.Rect(Mathf.RoundToInt(hx - r), visY, Mathf.RoundToInt(r * 2) + 1, 2, gorraR[1]);
+                l.Rect(Mathf.RoundToInt(hx - r) + 1, visY + 1, Mathf.RoundToInt(r * 2) - 1, 1, gorraR[0]);
             }
             else if (mirada == Mirada.Costado)
-                l.Rect(Mathf.RoundToInt(hx + 2), visY, Mathf.RoundToInt(r) + 3, 2, goR[1]);
-            l.Punto(Mathf.RoundToInt(hx - 1), Mathf.RoundToInt(hy + r + 0.4f), goR[4]);
+                l.Rect(Mathf.RoundToInt(hx + 2), visY, Mathf.RoundToInt(r) + 3, 2, gorraR[1]);
+            l.Punto(Mathf.RoundToInt(hx - 1), Mathf.RoundToInt(hy + r + 0.4f), gorraR[4]);
         }
     }
 
@@ -1141,7 +1141,7 @@ public static class Sprites
         string clave = $"pared_{anchoPx}x{altoPx}_{salon}";
         if (cache.TryGetValue(clave, out var ya)) return ya;
         var l = new Lienzo(anchoPx, altoPx);
-        var pwR = Rampa(new Color(0.30f, 0.31f, 0.38f));
+        var paredR = Rampa(new Color(0.30f, 0.31f, 0.38f));
         for (int y = 0; y < altoPx; y++)
             // 0 = sombra, 1 = zócalo, 2 = pared, 3 = cornisa, 4 = borde iluminado
             for (int x = 0; x < anchoPx; x++)
@@ -1154,16 +1154,16 @@ public static class Sprites
                     case LadoSalon.Derecha: dist = anchoPx - 1 - x; interior = x; a = y; break;
                     default: dist = x; interior = anchoPx - 1 - x; a = y; break; // Izquierda
                 }
-                Color c = pwR[2];
-                if (dist >= 4 && dist <= 5) c = pwR[1]; // junta a todo lo largo
+                Color c = paredR[2];
+                if (dist >= 4 && dist <= 5) c = paredR[1]; // junta a todo lo largo
                 // cada 48px un panel del muro con su oscura/clara
-                if (a % 48 == 0) c = pwR[0];
-                if (a % 48 == 1) c = pwR[3];
-                if (interior < 3) c = pwR[1]; // zócalo
-                if (interior == 0) c = pwR[0];
-                if (dist < 4) c = pwR[3];     // cornisa
-                if (dist < 2) c = pwR[4];     // borde iluminado
-                if (dist == 0) c = pwR[1];    // filo oscuro
+                if (a % 48 == 0) c = paredR[0];
+                if (a % 48 == 1) c = paredR[3];
+                if (interior < 3) c = paredR[1]; // zócalo
+                if (interior == 0) c = paredR[0];
+                if (dist < 4) c = paredR[3];     // cornisa
+                if (dist < 2) c = paredR[4];     // borde iluminado
+                if (dist == 0) c = paredR[1];    // filo oscuro
                 l.Punto(x, y, c);
             }
         return Guardar(clave, l);
@@ -1373,8 +1373,8 @@ public static class Sprites
                 int dist = Mathf.Max(0, Mathf.Max(2 - x, x - (an - 3))); // esquinas redondeadas
                 int dy = Mathf.Max(0, Mathf.Max(2 - y, y - (al - 3)));
                 if (dist * dist + dy * dy > 4) continue;
-                float vivir = Mathf.Sin((y + RuidoSuave(x, y, 9f, 2) * 6f) * 1.3f);
-                int banda = vivir > 0.8f ? 3 : vivir < -0.85f ? 1 : 2;
+                float veta = Mathf.Sin((y + RuidoSuave(x, y, 9f, 2) * 6f) * 1.3f);
+                int banda = veta > 0.8f ? 3 : veta < -0.85f ? 1 : 2;
                 if (y >= al - 2 || x <= 1) banda = 4; // borde de frente bajo la luz
                 if (y <= 2 || x >= an - 2) banda = y <= 0 || x >= an - 1 ? 0 : 1;
                 l.Punto(ox + x, oy + y, maderaR[banda]);
@@ -1446,7 +1446,7 @@ public static class Sprites
     {
         if (cache.TryGetValue("silla", out var ya)) return ya;
         var l = new Lienzo(30, 30);
-        var leatherR = Rampa(new Color(0.20f, 0.20f, 0.28f));
+        var cueroR = Rampa(new Color(0.20f, 0.20f, 0.28f));
         var brazo = new Color(0.12f, 0.12f, 0.16f);
         // Vista desde arriba: respaldo mullido y ancho, asiento abajo con sus
         // brazos sobresaliendo a cada lado, ruedas negras que apenas asoman el
@@ -1458,17 +1458,17 @@ public static class Sprites
             float ang = k * Mathf.PI * 2f / 5f + 0.3f;
             l.Circulo(15f + Mathf.Cos(ang) * 10.5f, 15f + Mathf.Sin(ang) * 10.5f, 1.4f, brazo);
         }
-        l.RectRedondo(6, 9, 18, 16, 5, leatherR[1]); // respaldo abierto hacia adelante
-        l.RectRedondo(7, 10, 16, 14, 4, leatherR[2]);
-        l.RectRedondo(9, 15, 10, 7, 3, leatherR[3]); // costuras del cuero
-        l.Punto(10, 20, leatherR[4]); l.Punto(11, 20, leatherR[4]);
-        l.Rect(4, 11, 3, 11, leatherR[0]); // brazos
-        l.Rect(23, 11, 3, 11, leatherR[0]);
-        l.Rect(4, 20, 3, 1, leatherR[2]); l.Rect(23, 20, 3, 1, leatherR[2]);
+        l.RectRedondo(6, 9, 18, 16, 5, cueroR[1]); // respaldo abierto hacia adelante
+        l.RectRedondo(7, 10, 16, 14, 4, cueroR[2]);
+        l.RectRedondo(9, 15, 10, 7, 3, cueroR[3]); // costuras del cuero
+        l.Punto(10, 20, cueroR[4]); l.Punto(11, 20, cueroR[4]);
+        l.Rect(4, 11, 3, 11, cueroR[0]); // brazos
+        l.Rect(23, 11, 3, 11, cueroR[0]);
+        l.Rect(4, 20, 3, 1, cueroR[2]); l.Rect(23, 20, 3, 1, cueroR[2]);
         // cabecera y asiento
-        l.Elipse(15f, 6.5f, 9.5f, 3f, leatherR[1]);
-        l.Elipse(15f, 7f, 8f, 1.6f, leatherR[2]);
-        l.Rect(10, 8, 10, 1, leatherR[3]); // costura del respaldo
+        l.Elipse(15f, 6.5f, 9.5f, 3f, cueroR[1]);
+        l.Elipse(15f, 7f, 8f, 1.6f, cueroR[2]);
+        l.Rect(10, 8, 10, 1, cueroR[3]); // costura del respaldo
         l.Contornear(new Color(0.06f, 0.05f, 0.10f), 0.55f);
         return Guardar("silla", l);
     }
@@ -1614,11 +1614,11 @@ public static class Sprites
     {
         if (cache.TryGetValue("dispenser", out var ya)) return ya;
         var l = new Lienzo(28, 28);
-        var chR = Rampa(new Color(0.88f, 0.89f, 0.92f));
+        var cuerpoR = Rampa(new Color(0.88f, 0.89f, 0.92f));
         var agua = new Color(0.30f, 0.62f, 0.92f);
         l.RectRedondo(3, 1, 23, 23, 3, new Color(0.10f, 0.06f, 0.18f, 0.30f));
-        l.RectRedondo(2, 3, 22, 22, 3, chR[2]); // cuerpo
-        l.Rect(3, 22, 20, 2, chR[3]);           // borde iluminado arriba
+        l.RectRedondo(2, 3, 22, 22, 3, cuerpoR[2]); // cuerpo
+        l.Rect(3, 22, 20, 2, cuerpoR[3]);           // borde iluminado arriba
         // bidón transparente con burbujas, sobre el cuerpo
         l.Circulo(13f, 14f, 8.2f, Oscuro(agua, 0.75f));
         l.Circulo(13f, 14f, 7f, agua);

@@ -582,7 +582,7 @@ public class Trailer : MonoBehaviour
         if (!cubriendo && t >= 1f) { barridoDesde = -1f; return; }
 
         int w = P.ancho / 24 + 1, h = P.alto / 24 + 1;
-        float span = w + h * 0.5f;
+        float tramo = w + h * 0.5f;
 
         for (int y = 0; y < P.alto; y++)
         {
@@ -591,7 +591,7 @@ public class Trailer : MonoBehaviour
             for (int x = 0; x < P.ancho; x++)
             {
                 int col = x / 24;
-                float progreso = (col + fila * 0.5f) / span;
+                float progreso = (col + fila * 0.5f) / tramo;
                 float p = Mathf.Clamp01(t * 1.8f - progreso * 0.8f);
                 float radio = p * 26f;
                 float d = Mathf.Abs(x - (col * 24 + 11.5f)) + Mathf.Abs(y - alto);
@@ -638,13 +638,13 @@ public class Trailer : MonoBehaviour
         // El texto se escribe letra por letra, con un cursor de bloque detrás.
         int letras = Mathf.Clamp(Mathf.FloorToInt((e - 0.16f) * 40f), 0, leyenda.Length);
         int corte = letras >= leyenda.Length ? int.MaxValue : centradoX + FuentePixel.Ancho(leyenda.Substring(0, letras), escala) + 1;
-        int texto0 = x0 - tipo.ancho / 2, texto1 = cy0 - tipo.alto / 2 + 1;
-        P.Pegar(tipo, texto0, texto1, 1, corte);
+        int xTexto = x0 - tipo.ancho / 2, yTexto = cy0 - tipo.alto / 2 + 1;
+        P.Pegar(tipo, xTexto, yTexto, 1, corte);
 
         bool escribiendo = letras < leyenda.Length;
         bool parpadeo = Mathf.FloorToInt((reloj - leyendaDesde) * 6f) % 2 == 0;
         if (escribiendo || (parpadeo && e < 1.6f))
-            P.Rect(escribiendo ? texto0 + corte + 2 : texto0 + tipo.ancho - centradoX + 3, texto1 + centradoX + 4, 4, 14, Oro);
+            P.Rect(escribiendo ? xTexto + corte + 2 : xTexto + tipo.ancho - centradoX + 3, yTexto + centradoX + 4, 4, 14, Oro);
     }
 
     // Las puntas de cinta roja que salen a los costados de la placa.
@@ -771,18 +771,18 @@ public class Trailer : MonoBehaviour
         for (int i = monedas.Count - 1; i >= 0; i--)
         {
             var m = monedas[i];
-            float age = reloj - m.nacio;
-            if (age > 1.1f) { monedas.RemoveAt(i); continue; }
-            if (age < 0f) continue;
-            var pos = (m.desde + m.velocidad * age + new Vector2(0, 0.5f * bajada * age * age)) / (float)P.tam;
+            float edad = reloj - m.nacio;
+            if (edad > 1.1f) { monedas.RemoveAt(i); continue; }
+            if (edad < 0f) continue;
+            var pos = (m.desde + m.velocidad * edad + new Vector2(0, 0.5f * bajada * edad * edad)) / (float)P.tam;
             int cx = Mathf.RoundToInt(pos.x), cy = Mathf.RoundToInt(pos.y);
-            int ancho = perfil[(Mathf.FloorToInt(age * 16f) + m.giro) % perfil.Length];
-            float fade = Mathf.Clamp01((1.1f - age) / 0.3f);   // se desvanece al final
+            int ancho = perfil[(Mathf.FloorToInt(edad * 16f) + m.giro) % perfil.Length];
+            float desvanece = Mathf.Clamp01((1.1f - edad) / 0.3f);   // se desvanece al final
             for (int yy = -5; yy <= 5; yy++)
                 for (int dx = -5; dx <= 5; dx++)
                     if (dx * dx / ((ancho / 2f + 0.3f) * (ancho / 2f + 0.3f)) + yy * yy / (4.8f * 4.8f) <= 1.05f)
                     {
-                        if (fade < 1f && !PantallaPixel.Trama(cx + dx, cy + yy, fade)) continue;
+                        if (desvanece < 1f && !PantallaPixel.Trama(cx + dx, cy + yy, desvanece)) continue;
                         bool borde = (dx + 1) * (dx + 1) / ((ancho / 2f + 0.3f) * (ancho / 2f + 0.3f)) + yy * yy / (4.8f * 4.8f) > 1.05f
                             || (dx - 1) * (dx - 1) / ((ancho / 2f + 0.3f) * (ancho / 2f + 0.3f)) + yy * yy / (4.8f * 4.8f) > 1.05f
                             || dx * dx / ((ancho / 2f + 0.3f) * (ancho / 2f + 0.3f)) + (yy + 1) * (yy + 1) / (4.8f * 4.8f) > 1.05f
@@ -792,7 +792,7 @@ public class Trailer : MonoBehaviour
                         if (ancho <= 3) c = borde ? OroSombra : OroLuz;   // de canto: fina y clara
                         P.Punto(cx + dx, cy + yy, c);
                     }
-            if (ancho == 9 && (i + Mathf.FloorToInt(age * 16f)) % 3 == 0) P.Punto(cx - 2, cy - 3, Color.white);
+            if (ancho == 9 && (i + Mathf.FloorToInt(edad * 16f)) % 3 == 0) P.Punto(cx - 2, cy - 3, Color.white);
         }
     }
 
@@ -803,13 +803,13 @@ public class Trailer : MonoBehaviour
         if (e < 0f || e > 2.2f || cartelFinal) return;
         float apertura = Mathf.Clamp01((2.2f - e) / 0.3f);
         int cx = P.ancho / 2, y0 = 112;
-        float conRadio = 110f * PantallaPixel.Escalon(e / 0.2f, 4);
+        float radio = 110f * PantallaPixel.Escalon(e / 0.2f, 4);
         float giro = Mathf.Floor(e * 8f) * 0.06f;
-        for (int y = Mathf.FloorToInt(y0 - conRadio); y <= y0 + conRadio; y++)
-            for (int x = Mathf.FloorToInt(cx - conRadio * 1.6f); x <= cx + conRadio * 1.6f; x++)
+        for (int y = Mathf.FloorToInt(y0 - radio); y <= y0 + radio; y++)
+            for (int x = Mathf.FloorToInt(cx - radio * 1.6f); x <= cx + radio * 1.6f; x++)
             {
                 float dx = (x - cx) / 1.6f, dy = y - y0;
-                float d = Mathf.Sqrt(dx * dx + dy * dy) / Mathf.Max(1f, conRadio);
+                float d = Mathf.Sqrt(dx * dx + dy * dy) / Mathf.Max(1f, radio);
                 if (d > 1f) continue;
                 float ang = (Mathf.Atan2(dy, dx) + giro + Mathf.PI * 2f) / (Mathf.PI * 2f / 14f);
                 if (Mathf.FloorToInt(ang) % 2 == 1) continue;
@@ -822,8 +822,8 @@ public class Trailer : MonoBehaviour
         P.Pegar(tipo, cx - tipo.ancho / 2 + xp, y0 - tipo.alto / 2 - 8, 1, int.MaxValue, apertura, brillo);
         if (e > 0.25f)
         {
-            var subtip = Imagen.Texto("AHORA SOS: " + nivelNombre, 2);
-            P.Pegar(subtip, cx - subtip.ancho / 2, y0 + tipo.alto / 2 - 6, 1, int.MaxValue, apertura);
+            var subtitulo = Imagen.Texto("AHORA SOS: " + nivelNombre, 2);
+            P.Pegar(subtitulo, cx - subtitulo.ancho / 2, y0 + tipo.alto / 2 - 6, 1, int.MaxValue, apertura);
         }
     }
 
@@ -986,11 +986,11 @@ public class Trailer : MonoBehaviour
 
         if (llega < 1f)                                     // las estelas de velocidad
         {
-            float avan = 3f * Mathf.Pow(1f - llega, 2f);
+            float largoEstelas = 3f * Mathf.Pow(1f - llega, 2f);
             for (int i = 0; i < 7; i++)
             {
                 int yy = y0 + 16 + i * (h - 32) / 6;
-                int largo = Mathf.RoundToInt((30 + i * 37 % 50) * avan);
+                int largo = Mathf.RoundToInt((30 + i * 37 % 50) * largoEstelas);
                 int prof = i * 13 % 9;
                 for (int q = 0; q < largo; q++)
                     P.Punto(x0 + 8 - prof - q, yy, q < largo / 3 ? Color.white : ConAlfa(OroLuz, 0.75f));

@@ -87,10 +87,10 @@ public class Vitrina : MonoBehaviour
 
         float x = 1.5f + Mathf.Sin(tiempo * .12f) * 4.2f;
         float y = .8f + Mathf.Sin(tiempo * .09f + 1.3f) * .9f;
-        float size = 6.4f + Mathf.Sin(tiempo * .07f) * .5f;
+        float tamano = 6.4f + Mathf.Sin(tiempo * .07f) * .5f;
 
         J.camara.transform.position = new Vector3(x, y, -10);
-        J.camara.orthographicSize = size;
+        J.camara.orthographicSize = tamano;
     }
 
     // ----------------------- el cliente que mira y se va -----------------------
