@@ -94,7 +94,7 @@ public class Cliente : MonoBehaviour
             peinado = ElegirPeinado(nombre),
             gorra = Gorras[Random.Range(0, Gorras.Length)],
             traje = Random.value < 0.12f
-        }), 15);
+        }), Juego.CapaGente);
 
         // Que se le pueda clickear
         var col = gameObject.AddComponent<CircleCollider2D>();

@@ -237,7 +237,7 @@ public class Interfaz : MonoBehaviour
         GUI.Label(new Rect(c.x, c.y + 18, c.width, 34), "¿Reintentar?", titulo);
         GUIStyle cuerpo = new GUIStyle(textoCentrado) { wordWrap = true };
         GUI.Label(new Rect(c.x + 24, c.y + 60, c.width - 48, 50),
-                  "Se borra tu agencia y arrancás de cero con " + Catalogo.Plata(5000) + ".", cuerpo);
+                  "Se borra tu agencia y arrancás de cero con " + Catalogo.Plata(Catalogo.PlataInicial) + ".", cuerpo);
         if (GUI.Button(new Rect(c.x + 24, c.yMax - 62, 200, 42), "SÍ, DE NUEVO", botonVerde)) Reintentar();
         if (GUI.Button(new Rect(c.xMax - 224, c.yMax - 62, 200, 42), "NO (Esc)", boton)) confirmandoReintento = false;
     }
@@ -322,9 +322,9 @@ public class Interfaz : MonoBehaviour
         // semana
         Icono("semana", 695f, 4f);
         GUI.Label(new Rect(725, 6, 160, 22), "Semana " + J.semana, texto);
-        float fs = J.tiempoSemana / 90f;
+        float fs = J.tiempoSemana / Catalogo.DuracionSemana;
         Barra(new Rect(695, 30, 140, 12), fs, fs > 0.8f ? Juego.ColorMalo : Juego.ColorNeutro);
-        int falta = Mathf.CeilToInt(90f - J.tiempoSemana);
+        int falta = Mathf.CeilToInt(Catalogo.DuracionSemana - J.tiempoSemana);
         GUI.Label(new Rect(695, 43, 200, 20), "Pagás en " + falta + " s", textoChico);
 
         // salón
@@ -529,7 +529,7 @@ public class Interfaz : MonoBehaviour
     // ==================================================================
     private void DibujarSubasta()
     {
-        float ancho = AltoVirtual, alto = 520f;
+        float ancho = 720f, alto = 520f;
         Rect c = Ocupar(new Rect(AnchoVirtual / 2f - ancho / 2f, 80f, ancho, alto));
         GUI.Box(c, GUIContent.none, fondoOscuro);
         float x = c.x + 18f, y = c.y + 12f;
@@ -556,8 +556,8 @@ public class Interfaz : MonoBehaviour
         // pie
         y = c.yMax - 50;
         GUI.Label(new Rect(x, y + 6, 300, 24), "Nuevos autos en " + Mathf.CeilToInt(J.SegundosParaNuevaSubasta) + " s", texto);
-        bool alcanza = J.plata >= 50;
-        if (GUI.Button(new Rect(c.xMax - 260, y, 242, 36), "RENOVAR YA (" + Catalogo.Plata(50) + ")", alcanza ? boton : botonApagado))
+        bool alcanza = J.plata >= Catalogo.CostoRenovarSubasta;
+        if (GUI.Button(new Rect(c.xMax - 260, y, 242, 36), "RENOVAR YA (" + Catalogo.Plata(Catalogo.CostoRenovarSubasta) + ")", alcanza ? boton : botonApagado))
             if (!J.RenovarSubastaPagando()) Error("No te alcanza para renovar.");
     }
 
@@ -604,7 +604,7 @@ public class Interfaz : MonoBehaviour
     // ==================================================================
     private void DibujarMejoras()
     {
-        float ancho = AltoVirtual, alto = 580f;
+        float ancho = 720f, alto = 580f;
         Rect c = Ocupar(new Rect(AnchoVirtual / 2f - ancho / 2f, 76f, ancho, alto));
         GUI.Box(c, GUIContent.none, fondoOscuro);
         float x = c.x + 18f, y = c.y + 12f;
@@ -668,7 +668,7 @@ public class Interfaz : MonoBehaviour
             case "labia": return "Ahora " + Dec(Mejoras.LabiaPorClick(nivel)) + " de suba por click → " + Dec(Mejoras.LabiaPorClick(nivel + 1));
             case "agenda": return "Ahora " + Dec(Mejoras.LlamadoPorClick(nivel)) + " por llamado → " + Dec(Mejoras.LlamadoPorClick(nivel + 1));
             case "manos": return "Ahora " + Porc(Mejoras.ProbabilidadTriple(nivel)) + " de click triple → " + Porc(Mejoras.ProbabilidadTriple(nivel + 1));
-            case "salon": return "Ahora " + J.Lugares + " lugares → " + Mathf.Min(8, J.Lugares + 1);
+            case "salon": return "Ahora " + J.Lugares + " lugares → " + Mathf.Min(Catalogo.LugaresMaximos, J.Lugares + 1);
             case "carisma": return "Ahora +" + Mejoras.PacienciaExtra(nivel) + " de paciencia → +" + Mejoras.PacienciaExtra(nivel + 1);
             case "lavador": return "Ahora " + Dec(Mejoras.LavadorPorSegundo(nivel)) + " por segundo → " + Dec(Mejoras.LavadorPorSegundo(nivel + 1));
             case "vendedor": return nivel == 0
@@ -856,7 +856,7 @@ public class Interfaz : MonoBehaviour
         GUI.DrawTexture(new Rect(0, 0, 800f, AltoVirtual), Degrade());   // banda de medio ancho
 
         // logo y lema: escalon en multiplos enteros del pixel de referencia para no partirlo mal
-        float escalaLogo = Mathf.Min(5.2f, 5.090909f);
+        float escalaLogo = 5.090909f;
         Texture2D logo = Logo.Generar(Mathf.Max(2, Mathf.RoundToInt(escalaLogo * escala)));
         // el logo respira unos pixeles hacia arriba y abajo en el tiempo, y el lema lo sigue
         float vaivenLogo = Mathf.Sin(tiempo * 1.3f) * 3f;
@@ -1028,7 +1028,7 @@ public class Interfaz : MonoBehaviour
         GUIStyle cuerpo = new GUIStyle(texto) { fontSize = 15 };
 
         y = Seccion("EL OBJETIVO", y, anchoUtil);
-        y = Parrafo("Arrancás con un garaje de barrio, " + Catalogo.Plata(5000) + " y un sedán gastado. Comprá autos, dejalos impecables y vendelos más caros de lo que te salieron. Con cada venta tu agencia crece, y con ella los autos que te ofrecen.", y, anchoUtil, cuerpo);
+        y = Parrafo("Arrancás con un garaje de barrio, " + Catalogo.Plata(Catalogo.PlataInicial) + " y un sedán gastado. Comprá autos, dejalos impecables y vendelos más caros de lo que te salieron. Con cada venta tu agencia crece, y con ella los autos que te ofrecen.", y, anchoUtil, cuerpo);
 
         y = Seccion("CLICKEÁ PARA GANAR", y, anchoUtil);
         y = ConIcono(iconoAuto, "Un auto: lo pulís. Cada click sube lo que vale. Impecable se vende hasta un 30% más caro y atrae más clientes.", y, anchoUtil, cuerpo);
@@ -1046,7 +1046,7 @@ public class Interfaz : MonoBehaviour
         y = Parrafo("Mejorá tu click (pulidora, curso de ventas, agenda, manos de oro, carisma), contratá un lavador que pule solo y un vendedor que atiende solo, y hacé crecer el negocio con publicidad, más lugares en el salón y contactos en la subasta. Los empleados cobran sueldo cada semana.", y, anchoUtil, cuerpo);
 
         y = Seccion("LA SEMANA", y, anchoUtil);
-        y = Parrafo("Cada " + Mathf.RoundToInt(90f) + " segundos pagás alquiler y sueldos. Una semana en rojo se perdona. Dos seguidas, quebrás y el banco te cierra la agencia.", y, anchoUtil, cuerpo);
+        y = Parrafo("Cada " + Mathf.RoundToInt(Catalogo.DuracionSemana) + " segundos pagás alquiler y sueldos. Una semana en rojo se perdona. Dos seguidas, quebrás y el banco te cierra la agencia.", y, anchoUtil, cuerpo);
 
         y = Seccion("CRECÉ", y, anchoUtil);
         for (int i = 0; i < Catalogo.NombreNivel.Length; i++)

@@ -17,7 +17,7 @@ public class Juego : MonoBehaviour
     public int NivelAgencia => Catalogo.NivelPorGanancia(totalVentas);
 
     /// <summary>Cuántos autos entran a la vez.</summary>
-    public int Lugares => 3 + Nivel("salon");
+    public int Lugares => Catalogo.LugaresIniciales + Nivel("salon");
 
     public int Nivel(string id) => niveles.TryGetValue(id, out int n) ? n : 0;
 
@@ -53,7 +53,7 @@ public class Juego : MonoBehaviour
     }
 
     /// <summary>Alquiler del local: crece con el tamaño del salón.</summary>
-    public int Alquiler => 300 + 150 * Nivel("salon");
+    public int Alquiler => Catalogo.AlquilerBase + Catalogo.AlquilerPorLugarExtra * Nivel("salon");
 
     /// <summary>Gasto semanal total.</summary>
     public int GastoSemanal => Alquiler + Sueldos;
@@ -176,7 +176,7 @@ public class Juego : MonoBehaviour
         esperaCliente = 4f;
 
         // Al retomar la demo se guarda con la partida ya cerrada.
-        if (EsDemo && !esGrabacion && NivelAgencia >= 1)
+        if (EsDemo && !esGrabacion && NivelAgencia >= NivelFinDemo)
             demoTerminada = true;
 
         Guardar();
@@ -240,7 +240,7 @@ public class Juego : MonoBehaviour
     /// <summary>Una tienda nueva: plata inicial, un auto en el salón y el primer consejo.</summary>
     private void EmpezarDeCero()
     {
-        plata = 5000;
+        plata = Catalogo.PlataInicial;
         reputacion = 50f;
         totalVentas = 0;
         autosVendidos = 0;
@@ -465,11 +465,11 @@ public class Juego : MonoBehaviour
         {
             Avisar("¡Tu negocio creció! Ahora sos: " + Catalogo.NombreNivel[NivelAgencia] + ". Llegan autos mejores a la subasta.", ColorOro);
             RenovarSubasta();
-            bool logo = EsDemo && !modoGuion && NivelAgencia >= 1;
+            bool logo = EsDemo && !modoGuion && NivelAgencia >= NivelFinDemo;
             bool leyenda = !EsDemo && !modoGuion && !leyendaCelebrada && NivelAgencia >= NivelFinal;
             Sonidos.Tocar(logo || leyenda ? "logo" : "nivel", 1f);
             if (leyenda) CelebrarLeyenda();
-            if (EsDemo && !modoGuion && NivelAgencia >= 1) TerminarDemo();
+            if (EsDemo && !modoGuion && NivelAgencia >= NivelFinDemo) TerminarDemo();
         }
     }
 
@@ -540,7 +540,7 @@ public class Juego : MonoBehaviour
         if (plata < 0)
         {
             semanasEnRojo++;
-            if (semanasEnRojo >= 2) { Quebrar(); return; }
+            if (semanasEnRojo >= Catalogo.SemanasEnRojoParaQuiebra) { Quebrar(); return; }
             Avisar("¡Estás en rojo! Si la semana que viene seguís debiendo, quebrás.", ColorMalo);
         }
         else
@@ -580,7 +580,7 @@ public class Juego : MonoBehaviour
         if (esperaCliente > 0f) return;
 
         float factorReputacion = Mathf.Lerp(1.5f, 0.75f, reputacion / 100f);
-        esperaCliente = 14f * Mejoras.FactorPublicidad(Nivel("publicidad")) * factorReputacion * UnityEngine.Random.Range(0.75f, 1.25f);
+        esperaCliente = Catalogo.SegundosEntreClientesBase * Mejoras.FactorPublicidad(Nivel("publicidad")) * factorReputacion * UnityEngine.Random.Range(0.75f, 1.25f);
 
         // El peso es por LUGAR, no por auto: con espacio para dos autos iguales,
         // pesar por cantidad habría duplicado su chance de llevarse un cliente.
@@ -727,7 +727,7 @@ public class Juego : MonoBehaviour
     /// <summary>Cambia en el acto los remates de hoy; no toca la plata. Para plantar una tienda.</summary>
     public void RenovarSubasta()
     {
-        esperaSubasta = 45f;
+        esperaSubasta = Catalogo.SegundosEntreOfertasSubasta;
         subasta.Clear();
         for (int i = 0; i < 3; i++)
             subasta.Add(NuevaOferta(false));
@@ -736,8 +736,8 @@ public class Juego : MonoBehaviour
     /// <summary>Renueva los remates de hoy pagando. Devuelve false si no hay plata.</summary>
     public bool RenovarSubastaPagando()
     {
-        if (plata < 50) return false;
-        plata -= 50;
+        if (plata < Catalogo.CostoRenovarSubasta) return false;
+        plata -= Catalogo.CostoRenovarSubasta;
         RenovarSubasta();
         return true;
     }
@@ -769,7 +769,7 @@ public class Juego : MonoBehaviour
         }
 
         float estado = UnityEngine.Random.Range(0.3f, 1f);
-        float chanceFalla = 0.22f + (1f - estado) * 0.15f;
+        float chanceFalla = Catalogo.ProbabilidadFalla + (1f - estado) * 0.15f;
         var datos = new DatosAuto
         {
             modelo = elegido,
@@ -959,8 +959,8 @@ public class Juego : MonoBehaviour
 
     private const string ClaveGuardado = "agencia_de_vehiculos_guardado";
     private const float CadaCuantoGuardar = 20f;
-    private const float SegundosPorSemana = 90f;
-    private const int MaximoLugares = 8;
+    private const float SegundosPorSemana = Catalogo.DuracionSemana;
+    private const int MaximoLugares = Catalogo.LugaresMaximos;
     public const int NivelFinDemo = 1;
     public const int CapaGente = 15;
 
@@ -1004,5 +1004,5 @@ public class Juego : MonoBehaviour
     private Cliente clienteDelVendedor;
     private float tiempoVendedor;
     private float esperaCliente = 4f;
-    private float esperaGuardado = 20f;
+    private float esperaGuardado = CadaCuantoGuardar;
 }

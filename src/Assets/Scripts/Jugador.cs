@@ -25,7 +25,7 @@ public class Jugador : MonoBehaviour
         {
             ropa = new Color(0.14f, 0.16f, 0.24f), piel = new Color(0.92f, 0.76f, 0.6f),
             pelo = new Color(0.2f, 0.13f, 0.08f), peinado = Sprites.Peinado.Corto, traje = true,
-        }), 15);
+        }), Juego.CapaGente);
     }
 
     public bool EstaCercaDe(Vector3 punto)

@@ -39,7 +39,7 @@ public class Salon : MonoBehaviour
         // Los lugares de exhibición, pasados a píxeles del piso.
         Vector2[] focos = new Vector2[lugares.Count];
         for (int i = 0; i < lugares.Count; i++)
-            focos[i] = new Vector2((lugares[i].x + Ancho / 2f) * 32f, (lugares[i].y + Alto / 2f) * 32f);
+            focos[i] = new Vector2((lugares[i].x + Ancho / 2f) * Sprites.PixelesPorUnidad, (lugares[i].y + Alto / 2f) * Sprites.PixelesPorUnidad);
         Crear("Piso", Vector3.zero, Sprites.Piso((int)Ancho, (int)Alto, 2, focos), 0);
 
         Crear("Vidriera", new Vector3(0f, Alto / 2f - AltoVidriera / 2f, 0f),
@@ -118,7 +118,7 @@ public class Salon : MonoBehaviour
 
     void ConstruirPared(Vector3 centro, Vector2 medida, Sprites.LadoSalon ladoSalon)
     {
-        int ancho = Mathf.RoundToInt(medida.x * 32f), alto = Mathf.RoundToInt(medida.y * 32f);
+        int ancho = Mathf.RoundToInt(medida.x * Sprites.PixelesPorUnidad), alto = Mathf.RoundToInt(medida.y * Sprites.PixelesPorUnidad);
         Crear("Pared", centro, Sprites.Pared(ancho, alto, ladoSalon), 3);
     }
 

@@ -255,7 +255,7 @@ public class Trailer : MonoBehaviour
         Leyenda("LLAMÁ A TUS CONTACTOS. CONSEGUÍ GANGAS.", 4.4f);
         yield return HastaQue(() => J.jugador.EstaCercaDe(J.salon.Telefono), 2.6f);
         J.jugador.velocidad = 4.2f;
-        yield return MoverCursor(AGui(J.salon.Telefono), DuracionBarrido);
+        yield return MoverCursor(AGui(J.salon.Telefono), 0.4f);
         vueltas = 0;
         while (J.ganga == null && vueltas++ < 20)
         {
@@ -325,7 +325,7 @@ public class Trailer : MonoBehaviour
         Leyenda("DEL GARAJE DE BARRIO...", 2.8f);
         J.FijarNivelMejora("salon", 5);
 
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < Catalogo.LugaresMaximos; i++)
         {
             if (J.autosEnLugar[i] != null) continue;
             J.PonerAutoEn(AutoDeLujo(), i);
@@ -350,7 +350,7 @@ public class Trailer : MonoBehaviour
         Evento("logo");
         yield return new WaitForSeconds(ClickFinal);
         Evento("click mejora");
-        ondas.Add((PuntaCursorFinal(ClickFinal) * (float)P.tam, reloj));
+        ondas.Add((PuntaCursorFinal(ClickFinal) * P.tam, reloj));
         yield return new WaitForSeconds(DuracionCartel - ClickFinal);
 
         // Cortar y escribir los datos.
@@ -397,8 +397,8 @@ public class Trailer : MonoBehaviour
 
     IEnumerator Venta(float espera)
     {
-        var lugar = Random.Range(0, 8);
-        for (int i = 0; i < 8; i++) if (J.autosEnLugar[(lugar + i) % 8] != null && J.autosEnLugar[(lugar + i) % 8].interesado == null) { lugar = (lugar + i) % 8; break; }
+        var lugar = Random.Range(0, Catalogo.LugaresMaximos);
+        for (int i = 0; i < Catalogo.LugaresMaximos; i++) if (J.autosEnLugar[(lugar + i) % Catalogo.LugaresMaximos] != null && J.autosEnLugar[(lugar + i) % Catalogo.LugaresMaximos].interesado == null) { lugar = (lugar + i) % Catalogo.LugaresMaximos; break; }
         var auto = J.autosEnLugar[lugar];
         if (auto == null) yield break;
         var cliente = J.TraerClientePara(auto, J.salon.Puerta);
@@ -701,7 +701,7 @@ public class Trailer : MonoBehaviour
     void DibujarCursor()
     {
         if (!cursorVisible || cartelFinal) return;
-        DibujarFlecha(cursor / (float)P.tam, apretado > 0.35f);
+        DibujarFlecha(cursor / P.tam, apretado > 0.35f);
     }
 
     // La flecha del cursor con su sombra; hundida se corre un píxel y la sombra se acerca.
@@ -741,7 +741,7 @@ public class Trailer : MonoBehaviour
         {
             int pasos = Mathf.FloorToInt((reloj - ondas[i].nacio) / 0.06f);
             if (pasos >= paso.Length) { ondas.RemoveAt(i); continue; }
-            var donde = ondas[i].punta / (float)P.tam;
+            var donde = ondas[i].punta / P.tam;
             int x = Mathf.RoundToInt(donde.x), y = Mathf.RoundToInt(donde.y);
             var a = paso[pasos];
             float ancho = pasos < 3 ? 1.3f : 0.8f;
@@ -774,7 +774,7 @@ public class Trailer : MonoBehaviour
             float edad = reloj - m.nacio;
             if (edad > 1.1f) { monedas.RemoveAt(i); continue; }
             if (edad < 0f) continue;
-            var pos = (m.desde + m.velocidad * edad + new Vector2(0, 0.5f * bajada * edad * edad)) / (float)P.tam;
+            var pos = (m.desde + m.velocidad * edad + new Vector2(0, 0.5f * bajada * edad * edad)) / P.tam;
             int cx = Mathf.RoundToInt(pos.x), cy = Mathf.RoundToInt(pos.y);
             int ancho = perfil[(Mathf.FloorToInt(edad * 16f) + m.giro) % perfil.Length];
             float desvanece = Mathf.Clamp01((1.1f - edad) / 0.3f);   // se desvanece al final
@@ -972,7 +972,7 @@ public class Trailer : MonoBehaviour
         var sombra = Imagen.DeSprite(Sprites.SombraAuto(Carroceria.Deportivo), "sombra_final");
         int w = auto.ancho * 2, h = auto.alto * 2;
         float xfinal = cx - w / 2f;
-        float yfinal = (float)(piso - h / 2f - 6);
+        float yfinal = piso - h / 2f - 6;
         float xentrada = -w - 30f;                          // fuera del borde izquierdo
 
         float llega = Mathf.Clamp01((e - 0.05f) / 0.45f);

@@ -71,7 +71,7 @@ public class Vitrina : MonoBehaviour
         if (esperaJugador <= 0)
         {
             esperaJugador = Random.Range(5f, 9f);
-            int lugar = Random.Range(0, 8);
+            int lugar = Random.Range(0, Catalogo.LugaresMaximos);
             var auto = J.autosEnLugar[lugar];
             if (auto != null)
                 J.jugador.IrHacia(auto.transform.position + new Vector3(0, -1.3f, 0));
@@ -100,10 +100,10 @@ public class Vitrina : MonoBehaviour
         if (J.clientes.Count >= 4) return;
 
         // Arranca en un lugar al azar y toma el primer auto sin interesado
-        int elegido = Random.Range(0, 8);
-        for (int n = 0; n < 8; n++)
+        int elegido = Random.Range(0, Catalogo.LugaresMaximos);
+        for (int n = 0; n < Catalogo.LugaresMaximos; n++)
         {
-            var auto = J.autosEnLugar[(elegido + n) % 8];
+            var auto = J.autosEnLugar[(elegido + n) % Catalogo.LugaresMaximos];
             if (auto == null || auto.interesado != null) continue;
 
             var c = J.TraerClientePara(auto, J.salon.Puerta);
