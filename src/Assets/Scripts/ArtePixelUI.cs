@@ -374,21 +374,21 @@ public static class ArtePixelUI
         /// filtro y con borde fijo.</summary>
         public Texture2D ATextura()
         {
-            var textura = new Texture2D(ancho * 2, alto * 2, TextureFormat.RGBA32, false);
+            var textura = new Texture2D(ancho * P, alto * P, TextureFormat.RGBA32, false);
             textura.filterMode = FilterMode.Point;
             textura.wrapMode = TextureWrapMode.Clamp;
-            var mapa = new Color[ancho * 2 * alto * 2];
+            var mapa = new Color[ancho * P * alto * P];
             for (int y = 0; y < alto; y++)
             {
                 for (int x = 0; x < ancho; x++)
                 {
                     Color c = px[y * ancho + x];
-                    int fila = (alto - 1 - y) * 2;
-                    for (int dy = 0; dy < 2; dy++)
+                    int fila = (alto - 1 - y) * P;
+                    for (int dy = 0; dy < P; dy++)
                     {
-                        for (int dx = 0; dx < 2; dx++)
+                        for (int dx = 0; dx < P; dx++)
                         {
-                            mapa[(fila + dy) * ancho * 2 + x * 2 + dx] = c;
+                            mapa[(fila + dy) * ancho * P + x * P + dx] = c;
                         }
                     }
                 }

@@ -97,11 +97,11 @@ public class Interfaz : MonoBehaviour
         botonApagadoInicio = new GUIStyle(botonApagado);
 
         // marco de pixeles: el gris estaba plano y sin borde
-        const int borde = 4;
-        const int bordeBoton = 10;
+        const int borde = ArtePixelUI.BordeEtiqueta;
+        const int bordeMarco = ArtePixelUI.BordeMarco;
         fondo = new GUIStyle { normal = { background = ArtePixelUI.Etiqueta(new Color(0.09f, 0.10f, 0.15f, 0.94f), new Color(0.34f, 0.36f, 0.48f)) }, border = new RectOffset(borde, borde, borde, borde) };
-        fondoOscuro = new GUIStyle { normal = { background = ArtePixelUI.Marco(new Color(0.08f, 0.08f, 0.13f, 0.97f), false) }, border = new RectOffset(bordeBoton, bordeBoton, bordeBoton, bordeBoton) };
-        fondoGanga = new GUIStyle { normal = { background = ArtePixelUI.Marco(new Color(0.32f, 0.23f, 0.06f, 0.97f), true) }, border = new RectOffset(bordeBoton, bordeBoton, bordeBoton, bordeBoton) };
+        fondoOscuro = new GUIStyle { normal = { background = ArtePixelUI.Marco(new Color(0.08f, 0.08f, 0.13f, 0.97f), false) }, border = new RectOffset(bordeMarco, bordeMarco, bordeMarco, bordeMarco) };
+        fondoGanga = new GUIStyle { normal = { background = ArtePixelUI.Marco(new Color(0.32f, 0.23f, 0.06f, 0.97f), true) }, border = new RectOffset(bordeMarco, bordeMarco, bordeMarco, bordeMarco) };
         boton = BotonPixel(new Color(0.24f, 0.36f, 0.64f), Color.white);
         botonVerde = BotonPixel(new Color(0.20f, 0.55f, 0.27f), Color.white);
         botonApagado = BotonPixel(new Color(0.30f, 0.30f, 0.35f), new Color(0.62f, 0.62f, 0.66f));
@@ -109,7 +109,7 @@ public class Interfaz : MonoBehaviour
 
     private GUIStyle BotonPixel(Color color, Color letra)
     {
-        const int borde = 8;
+        const int borde = ArtePixelUI.BordeBoton;
         GUIStyle s = new GUIStyle(GUI.skin.button) { fontSize = 15, fontStyle = FontStyle.Bold };
         s.normal.background = ArtePixelUI.Boton(color, ArtePixelUI.EstadoBoton.Normal);
         s.hover.background = ArtePixelUI.Boton(color, ArtePixelUI.EstadoBoton.Encima);
@@ -777,8 +777,8 @@ public class Interfaz : MonoBehaviour
     /// <summary>Si hay que mostrar las ayudas del juego. Se guarda aparte del resto.</summary>
     private bool MostrarAyudas
     {
-        get => UnityEngine.PlayerPrefs.GetInt(ClaveAyudas, 1) == 1;
-        set { UnityEngine.PlayerPrefs.SetInt(ClaveAyudas, value ? 1 : 0); UnityEngine.PlayerPrefs.Save(); }
+        get => PlayerPrefs.GetInt(ClaveAyudas, 1) == 1;
+        set { PlayerPrefs.SetInt(ClaveAyudas, value ? 1 : 0); PlayerPrefs.Save(); }
     }
     private const string ClaveAyudas = "agencia_ayudas";
 
@@ -836,7 +836,7 @@ public class Interfaz : MonoBehaviour
             GUI.Label(new Rect(zona.x + 22 + (hayMouse ? 4 : 0), zona.y + 32, zona.width - 30, 20), subtitulo, estiloSubtitulo);
         }
 
-        return GUI.Button(zona, UnityEngine.GUIContent.none, GUIStyle.none);
+        return GUI.Button(zona, GUIContent.none, GUIStyle.none);
     }
 
     /// <summary>Resumen de la partida guardada, o null si no hay.</summary>

@@ -63,14 +63,13 @@ public static class Logo
         int centroDelAuto = posY + altoAuto / 2;
         int yBarra = centroDelAuto - alturaBarra / 2;
         int anchoBarra = Mathf.RoundToInt(anchoTotal * 0.26f);
-        int anchoAutoEnPixeles = anchoAuto;
-        int xAutoIzq = (anchoTotal - anchoAutoEnPixeles) / 2;
+        int xAutoIzq = (anchoTotal - anchoAuto) / 2;
 
         // Barras de costado (borde negro + dorado).
         Color dorado = new Color(0.98f, 0.74f, 0.26f), negro = new Color(0.16f, 0.08f, 0.04f);
         for (int lado = 0; lado < 2; lado++)
         {
-            int x0 = lado == 0 ? xAutoIzq - anchoBarra - escala : xAutoIzq + anchoAutoEnPixeles + escala;
+            int x0 = lado == 0 ? xAutoIzq - anchoBarra - escala : xAutoIzq + anchoAuto + escala;
             for (int x = x0 - 1; x < x0 + anchoBarra + 1; x++)
                 for (int y = yBarra - 1; y < yBarra + alturaBarra + 1; y++)
                 {
