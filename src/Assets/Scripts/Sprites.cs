@@ -355,14 +355,14 @@ public static class Sprites
 
         // detalles de carrocería que no cambian con el resto
         int salida = izq + f.largo;
-        int parabaja = izq + f.cabinaHasta; // dónde termina el techo, contando desde adelante
+        int finTecho = izq + f.cabinaHasta; // dónde termina el techo, contando desde adelante
         // las nervaduras salen siempre en media tinta y con mano predecible:
         // un "Azar" sobre el chasis dejaba píxeles rozando la carrocería y de
         // pronto el auto aparecía con un borde distinto. Así son líneas
         // quietas y disimiladas, nunca un zarpazo.
         if (carroceria != Carroceria.Furgon)
         {
-            for (int x = parabaja + 2; x < salida - 4; x++)
+            for (int x = finTecho + 2; x < salida - 4; x++)
             {
                 int a = Mathf.RoundToInt(cy + MedioAncho(f, x - izq) * 0.42f);
                 int b = Mathf.RoundToInt(cy - MedioAncho(f, x - izq) * 0.42f);
@@ -374,13 +374,13 @@ public static class Sprites
             // césped se perdía, su borde claro y su borde sombra eran casi el
             // mismo tono y el cuadro decía "auto" sin decir dónde estaba.
             // Una marca clara sobre el capó y otra más corta al lado.
-            int van = salida - parabaja;
-            if (van > 10)
+            int largoCapo = salida - finTecho;
+            if (largoCapo > 10)
             {
-                int x = parabaja + 3;
+                int x = finTecho + 3;
                 int y = Mathf.RoundToInt(cy + MedioAncho(f, x - izq) * 0.62f);
-                l.Rect(x, y, Mathf.Min(6, van - 8), 1, rampa[4]);
-                l.Rect(x + 1, y - 1, Mathf.Min(3, van - 9), 1, rampa[3]);
+                l.Rect(x, y, Mathf.Min(6, largoCapo - 8), 1, rampa[4]);
+                l.Rect(x + 1, y - 1, Mathf.Min(3, largoCapo - 9), 1, rampa[3]);
             }
         }
 
