@@ -101,8 +101,8 @@ public class ClientesTests : Escena
         Assert.Contains(J.avisos, a => a.texto == c.nombre + " se cansó de que le insistas y se fue.");
     }
 
-    [Fact]
-    public void UnaFallaEscondidaVuelveALos7Segundos()
+    /// <summary>Le vende al cliente que espera el primer auto, con una falla escondida; devuelve el precio.</summary>
+    int VenderConFalla()
     {
         Primero.datos.tieneFalla = true;
         Cliente c = Esperando();
@@ -110,6 +110,13 @@ public class ClientesTests : Escena
         Clic(c.transform.position);
         int precio = c.oferta;
         Motor.Tecla(KeyCode.Space);
+        return precio;
+    }
+
+    [Fact]
+    public void UnaFallaEscondidaVuelveALos7Segundos()
+    {
+        int precio = VenderConFalla();
         long despues = J.plata;
         float reputacion = J.reputacion;
 
@@ -119,5 +126,18 @@ public class ClientesTests : Escena
         Assert.Equal(despues - Mathf.RoundToInt(precio * 0.4f), J.plata);
         Assert.Equal(reputacion - 6f, J.reputacion);
         Assert.Contains(J.avisos, a => a.texto.Contains("volvió furioso"));
+    }
+
+    [Fact]
+    public void SiSeVuelveAlMenuAntesDeQueVuelvaLaDevolucionQuedaGuardada()
+    {
+        int precio = VenderConFalla();
+        long despues = J.plata;
+        Motor.Tecla(KeyCode.Escape);
+        Motor.Cuadro();
+        Clic("MENÚ PRINCIPAL");
+        Clic("CONTINUAR");
+        Assert.Equal(despues - Mathf.RoundToInt(precio * 0.4f), J.plata);
+        Assert.Equal(45f, J.reputacion);
     }
 }

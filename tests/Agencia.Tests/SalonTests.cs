@@ -92,4 +92,13 @@ public class SalonTests : Escena
         Assert.InRange(J.ganga.precio, lista * 0.72f * 0.55f - 1, lista * 0.92f * 0.55f + 1);
         Assert.Contains(J.flotantes, f => f.texto == "¡GANGA!");
     }
+
+    [Fact]
+    public void ElPisoSeIluminaDondeCaenSusFocos()
+    {
+        Sprite izquierda = Sprites.Piso(8, 4, 2, new[] { new Vector2(60f, 64f) });
+        Sprite derecha = Sprites.Piso(8, 4, 2, new[] { new Vector2(196f, 64f) });
+        float Luz(Sprite piso) => piso.texture.GetPixels(50, 54, 20, 20).Sum(c => c.r);
+        Assert.True(Luz(izquierda) > Luz(derecha));
+    }
 }

@@ -201,6 +201,7 @@ public class Juego : MonoBehaviour
     private void LimpiarMundo()
     {
         StopAllCoroutines();
+        plataPorDevolver = reclamosPendientes = 0;
         foreach (Cliente c in clientes)
             if (c != null) Destroy(c.gameObject);
         clientes.Clear();
@@ -505,8 +506,12 @@ public class Juego : MonoBehaviour
     /// <summary>Un auto con falla vuelve al cliente al rato y exige que le devuelvan parte.</summary>
     private System.Collections.IEnumerator VuelveElCliente(string nombre, string descripcion, int precio)
     {
-        yield return new WaitForSeconds(7f);
         int devolucion = Mathf.RoundToInt(precio * 0.4f);
+        plataPorDevolver += devolucion;
+        reclamosPendientes++;
+        yield return new WaitForSeconds(7f);
+        plataPorDevolver -= devolucion;
+        reclamosPendientes--;
         plata -= devolucion;
         CambiarReputacion(-6f);
         Avisar(nombre + " volvió furioso: el " + descripcion + " tenía una falla escondida. Le devolviste " +
@@ -894,8 +899,8 @@ public class Juego : MonoBehaviour
 
         var guardado = new Guardado
         {
-            plata = plata,
-            reputacion = reputacion,
+            plata = plata - plataPorDevolver,
+            reputacion = Mathf.Max(0f, reputacion - 6f * reclamosPendientes),
             totalVentas = totalVentas,
             autosVendidos = autosVendidos,
             semana = semana,
@@ -993,6 +998,7 @@ public class Juego : MonoBehaviour
     public float tiempoSemana;
     public int semanasEnRojo;
     public float progresoLlamado;
+    private int plataPorDevolver, reclamosPendientes; // autos con falla vendidos cuyo cliente todavía no volvió
     public OfertaSubasta ganga;
     public Cliente clienteActivo;
     public Salon salon;

@@ -33,6 +33,12 @@ public class PantallaPixel
             && ancho * tam >= anchoPantalla && alto * tam >= altoPantalla;
     }
 
+    /// <summary>Suelta la textura, cuando este lienzo se reemplaza por otro.</summary>
+    public void Liberar()
+    {
+        Object.Destroy(textura);
+    }
+
     public void Limpiar()
     {
         System.Array.Clear(px, 0, px.Length);

@@ -1015,7 +1015,9 @@ public static class Sprites
     // como bombillas que ablandan el piso a su alrededor.
     public static Sprite Piso(int anchoUnidades, int altoUnidades, int baldosa, Vector2[] focos = null)
     {
-        string clave = $"piso_{anchoUnidades}x{altoUnidades}_{baldosa}_{(focos != null ? focos.Length : 0)}";
+        string clave = $"piso_{anchoUnidades}x{altoUnidades}_{baldosa}";
+        if (focos != null)
+            foreach (var foco in focos) clave += $"_{foco.x};{foco.y}";
         if (cache.TryGetValue(clave, out var ya)) return ya;
         int ancho = anchoUnidades * PixelesPorUnidad, alto = altoUnidades * PixelesPorUnidad;
         var l = new Lienzo(ancho, alto);

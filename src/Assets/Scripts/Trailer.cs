@@ -541,7 +541,10 @@ public class Trailer : MonoBehaviour
         if (limpio || Event.current.type != EventType.Repaint) return;
 
         if (P == null || !P.SirvePara(Screen.width, Screen.height))
+        {
+            P?.Liberar();
             P = new PantallaPixel(Screen.width, Screen.height);
+        }
         P.Limpiar();
         DibujarEstampaNivel();
         DibujarLeyenda();
